@@ -88,6 +88,12 @@ namespace Tag.Client
                 // Ontvang data
                 SocketPacketClient theSockId = (SocketPacketClient)asyn.AsyncState;
                 int iRx = theSockId.thisSocket.EndReceive(asyn);
+                if (iRx == 0)
+                {
+                    // De server heeft de verbinding gesloten
+                    DisconnectFromServer();
+                    return;
+                }
                 // One slot more than the bytes received. UTF-8 gives at most one char per byte, so
                 // at least the last slot stays '\0' and becomes part of szData.
                 char[] chars = new char[iRx + 1];
@@ -104,8 +110,8 @@ namespace Tag.Client
 
                     for (int i = 0; i < commands.Length; i++)
                     {
-                        // Skips the piece that holds only the '\0' padding after the last ';'.
-                        if (commands[i][0] != 0)
+                        // Skips empty pieces and the one that holds only the '\0' padding after the last ';'.
+                        if (commands[i].Length > 0 && commands[i][0] != 0)
                         {
                             gameField.ReceivedData(commands[i]);
                         }

@@ -443,6 +443,11 @@ public class SocketServer : Form
         try
         {
             int iRx = theSockId.currentSocket.EndReceive(asyn);
+            if (iRx == 0)
+            {
+                // The player closed the connection: leave as on a reset.
+                throw new SocketException(10054);
+            }
 
             char[] chars = new char[iRx + 1];
             System.Text.Decoder d = System.Text.Encoding.UTF8.GetDecoder();
