@@ -466,9 +466,9 @@ public class SocketServer : Form
                 if (messages[i].Length > 0 && messages[i][0] != '\0')
                 {
                     // Cleaning Whitespace in front
-                    if (messages[i] == "\r\n\0")
+                    if (char.IsWhiteSpace(messages[i][0]))
                     {
-                        messages[i] = messages[i].Substring(3, messages[i].Length - 3);
+                        messages[i] = messages[i].TrimStart();
                     }
 
                     parseCommands(messages[i], playerID);
