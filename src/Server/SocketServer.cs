@@ -696,7 +696,8 @@ public class SocketServer : Form
 
         generateRandomChaser();
 
-        startRoundTimer();
+        // A tag gets here on the socket's thread, which has no message loop to run a timer.
+        this.Invoke(new MethodInvoker(this.startRoundTimer));
     }
 
     private void ResetPlayerPositions()
@@ -814,6 +815,7 @@ public class SocketServer : Form
     {
         CloseSockets();
         RemoveConnections();
+        stopTimers();
 
         UpdateControls(false);
     }
