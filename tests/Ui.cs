@@ -199,7 +199,9 @@ namespace Tag.Tests
                 if (box != null)
                 {
                     string text = Field<string>(box, "msgbox_text");
-                    box.Invoke(new Action(box.Close));
+                    // Every box here belongs to the windows' thread: from there it needs no Invoke.
+                    Assert.False(Run(() => box.InvokeRequired));
+                    Run(() => box.Close());
                     return text;
                 }
                 Thread.Sleep(50);

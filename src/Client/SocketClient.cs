@@ -78,8 +78,8 @@ namespace Tag.Client
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread, not the UI thread, and calls gameField.ReceivedData from
-        /// there.
+        /// Runs on a thread-pool thread, not the UI thread, and posts each message to
+        /// gameField.ReceivedData on the window's thread.
         /// </summary>
         public void OnDataReceived(IAsyncResult asyn)
         {
@@ -113,7 +113,7 @@ namespace Tag.Client
                         // Skips empty pieces and the one that holds only the '\0' padding after the last ';'.
                         if (commands[i].Length > 0 && commands[i][0] != 0)
                         {
-                            gameField.ReceivedData(commands[i]);
+                            gameField.BeginInvoke(new Action<string>(gameField.ReceivedData), commands[i]);
                         }
                     }
 

@@ -266,8 +266,8 @@ namespace Tag.Game
         }
 
         /// <summary>
-        /// Posts the work to the UI thread and returns at once, because this is reached from the
-        /// socket receive callback. MyPionNumber is therefore not yet set when addYourPion returns.
+        /// Posts the work to the UI thread and returns at once, behind the messages already posted
+        /// by the socket receive callback. MyPionNumber is therefore not yet set when addYourPion returns.
         /// </summary>
         public void addPion(int pionNr, int x, int y, bool myPion = false)
         {
