@@ -104,10 +104,17 @@ namespace Tag.Tests
             ClickLater(window, "connectToServer");
             Assert.Equal("IP Address and Port Number are required to connect to the Server", MessageBoxText());
 
-            Run(() => Field<TextBox>(window, "serverPort").Text = "8000");
+            Run(() => Field<TextBox>(window, "serverPort").Text = "x");
+            ClickLater(window, "connectToServer");
+            Assert.Equal("Input string was not in a correct format.", MessageBoxText());
+
+            // A port above 32767 is tried as well; no server listens there.
+            Run(() => Field<TextBox>(window, "serverPort").Text = "40000");
             ClickLater(window, "connectToServer");
             Assert.StartsWith("\nConnection failed, is the server running?", MessageBoxText());
             Assert.Equal("Not Connected", Text(window, "statusMessage"));
+            PressLater(window, Keys.D);
+            Assert.Equal("Not connected!", MessageBoxText());
         }
 
         [Fact]
@@ -120,12 +127,16 @@ namespace Tag.Tests
         }
 
         [Fact]
-        public void AnEmptyConsoleMessageLeavesThePlayerRunning()
+        public void AnEmptyOrALongConsoleMessageLeavesThePlayerRunning()
         {
             SocketServer server = this.StartServer();
             GameField window = this.ConnectPlayer();
             SendFromConsole(server, "");
             Place(server, window, 0, 50, 50);
+
+            // The player reads 1024 bytes at a time, so this move arrives cut after "coor 0 60".
+            SendFromConsole(server, new string('x', 1014) + ";coor 0 60,70");
+            Until(() => Location(window, 0) == new Point(60, 70), "the move that arrived in two pieces");
         }
     }
 }

@@ -178,6 +178,14 @@ namespace Tag.Tests
         }
 
         /// <summary>
+        /// Types without waiting, for a key that opens a message box.
+        /// </summary>
+        public static void PressLater(GameField player, Keys key)
+        {
+            uiThread.BeginInvoke(new Action(() => Press(player, key)));
+        }
+
+        /// <summary>
         /// Types a line into the server console and clicks Send.
         /// </summary>
         public static void SendFromConsole(SocketServer server, string line)

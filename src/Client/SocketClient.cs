@@ -31,6 +31,10 @@ namespace Tag.Client
         /// Last decoded chunk; a chunk equal to it is not passed on again.
         /// </summary>
         private string szDataOld = "";
+        /// <summary>
+        /// The piece after the last ';' of the data so far, which the next receive completes.
+        /// </summary>
+        private string szRest = "";
 
         // De aantal bytes die we gebruiken om te ontvangen
         private Byte[] m_dataBuffer = new byte[10];
@@ -75,6 +79,8 @@ namespace Tag.Client
             {
                 MessageBox.Show(se.Message);
             }
+            catch (NullReferenceException)
+            { }
         }
 
         /// <summary>
@@ -106,11 +112,13 @@ namespace Tag.Client
                 if (szDataOld != szData)
                 {
                     szDataOld = szData;
-                    string[] commands = szData.Split(new char[] { ';' });
+                    string[] commands = (szRest + szData.TrimEnd('\0')).Split(new char[] { ';' });
+                    // A command cut off by the end of the buffer waits for the rest of it.
+                    szRest = commands[commands.Length - 1];
 
-                    for (int i = 0; i < commands.Length; i++)
+                    for (int i = 0; i < commands.Length - 1; i++)
                     {
-                        // Skips empty pieces and the one that holds only the '\0' padding after the last ';'.
+                        // Skips empty pieces.
                         if (commands[i].Length > 0 && commands[i][0] != 0)
                         {
                             gameField.BeginInvoke(new Action<string>(gameField.ReceivedData), commands[i]);
@@ -158,11 +166,12 @@ namespace Tag.Client
                 // The controls stay in the disconnected state until the connection succeeds.
                 UpdateControls(false);
                 m_clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                szRest = "";
 
                 // Converteert een string naar een IP
                 IPAddress hostadd = IPAddress.Parse(IP);
-                // Port is parsed as Int16, so values above 32767 are not accepted.
-                int iPortNo = System.Convert.ToInt16(Port);
+                // Port is parsed as UInt16, the range of a port number.
+                int iPortNo = System.Convert.ToUInt16(Port);
 
                 // Client wordt aan het IP en poort gekoppeld
                 IPEndPoint ipEnd = new IPEndPoint(hostadd, iPortNo);
@@ -186,7 +195,17 @@ namespace Tag.Client
                 string str;
                 str = "\nConnection failed, is the server running?\n" + se.Message;
                 MessageBox.Show(str);
-                UpdateControls(false);
+                DisconnectFromServer();
+            }
+            catch (FormatException fe)
+            {
+                MessageBox.Show(fe.Message);
+                DisconnectFromServer();
+            }
+            catch (OverflowException oe)
+            {
+                MessageBox.Show(oe.Message);
+                DisconnectFromServer();
             }
         }
 
@@ -213,6 +232,10 @@ namespace Tag.Client
             catch (SocketException se)
             {
                 MessageBox.Show(se.Message);
+            }
+            catch (IOException ioe)
+            {
+                MessageBox.Show(ioe.Message);
             }
         }
 
