@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Tag.Game;
 using Tag.Properties;
@@ -122,8 +123,15 @@ namespace Tag.Tests
         {
             SocketServer server = this.StartServer();
             GameField window = this.ConnectPlayer();
+            this.Join();
+            Until(() => Rows(window).Length == 2, "the other player in the list");
             Click(server, "buttonStopListen");
             Until(() => Text(window, "statusMessage") == "Not Connected", "the player to notice the closed connection");
+
+            // Connecting again shows the new connection's players alone.
+            Click(server, "buttonStartListen");
+            Click(window, "connectToServer");
+            Until(() => Rows(window).SequenceEqual(new[] { "Player #0 <-- You" }), "the new own player alone in the list");
         }
 
         [Fact]

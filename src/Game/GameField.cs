@@ -509,12 +509,15 @@ namespace Tag.Game
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             this.socketClient.ButtonDisconnectClick(this, e);
+            base.OnFormClosing(e);
         }
 
         private void connectToServer_Click(object sender, EventArgs e)
         {
             var ip = this.serverIP.Text;
             var port = this.serverPort.Text;
+            // Pieces kept from a connection that the server closed go first.
+            this.disconnectFromServer_Click(sender, e);
             
             this.socketClient.connectToServer(ip, port);
 
@@ -525,8 +528,9 @@ namespace Tag.Game
         private void disconnectFromServer_Click(object sender, EventArgs e)
         {
             this.socketClient.DisconnectFromServer();
-            // MyPionNumber keeps its value here; the key handler's Count check stops it from
-            // indexing the emptied list.
+            // The own piece is not known again until the next joined message.
+            this.MyPionNumber = INVALID_VALUE;
+            this.MyPlayerID = INVALID_VALUE;
             Pions.Clear();
             playArea.Controls.Clear();
             this.playerList.Items.Clear();
