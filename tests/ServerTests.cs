@@ -99,32 +99,43 @@ namespace Tag.Tests
             Run(() => Field<TextBox>(server, "textBoxPort").Text = "");
             ClickLater(server, "buttonStartListen");
             Assert.Equal("Please enter a Port Number", MessageBoxText());
+            Run(() => Field<TextBox>(server, "textBoxPort").Text = "x");
+            ClickLater(server, "buttonStartListen");
+            Assert.Equal("Input string was not in a correct format.", MessageBoxText());
             Assert.Throws<SocketException>(() => new Player());
         }
 
         [Fact]
-        public void AfterATagTheRoundClockRunsOnToTheMatchEnd()
+        public void ATagPassesTheChaseToTheTaggedPlayerAndTheRoundClockRunsOnToTheMatchEnd()
         {
             this.StartServer();
-            Player chaser = this.Join();
-            chaser.Next("joined");
-            Player tagged = this.Join();
-            Point spot = Position(tagged.Next("joined"));
+            Player[] players = { this.Join(), this.Join(), this.Join() };
+            Point[] spots = players.Select(player => Position(player.Next("joined"))).ToArray();
 
-            chaser.Send("coor " + spot.X + "," + spot.Y);
+            // Two players that don't chase touch: that is no tag, and the move is passed on.
+            players[2].Send("coor " + spots[1].X + "," + spots[1].Y);
+            Assert.Equal("coor 2 " + spots[1].X + "," + spots[1].Y, players[1].Next("coor 2"));
+
+            // 0 tags 1, then the chaser 1 tags 2, then 2 tags 1; each tag places everyone anew.
+            int chaser = 0;
             DateTime tag = DateTime.Now;
-            foreach (Player player in new[] { chaser, tagged })
+            foreach (int tagged in new[] { 1, 2, 1 })
             {
-                Assert.NotNull(player.Next("coor 0"));
-                Assert.NotNull(player.Next("coor 1"));
-                Assert.Equal("roundended 0", player.Next("roundended"));
-                Assert.Matches("^chaser [01]$", player.Next("chaser"));
+                players[chaser].Send("coor " + spots[tagged].X + "," + spots[tagged].Y);
+                tag = DateTime.Now;
+                spots = Enumerable.Range(0, 3).Select(id => Position(players[0].Next("coor " + id))).ToArray();
+                foreach (Player player in players)
+                {
+                    Assert.Equal("roundended " + chaser, player.Next("roundended"));
+                    Assert.Equal("chaser " + tagged, player.Next("chaser"));
+                }
+                chaser = tagged;
             }
 
             // Three ticks of 30 s end a round, seven end the match.
-            Assert.Equal("roundended", tagged.Next("roundended", 100));
+            Assert.Equal("roundended", players[1].Next("roundended", 100));
             Assert.InRange((DateTime.Now - tag).TotalSeconds, 85, 100);
-            Assert.Equal("matchended 0 1", tagged.Next("matchended", 130));
+            Assert.Equal("matchended 0 1", players[1].Next("matchended", 130));
         }
 
         [Fact]

@@ -259,7 +259,7 @@ public class SocketServer : Form
             }
 
             string port = textBoxPort.Text;
-            int port_no = Convert.ToInt32(port);
+            int port_no = Convert.ToUInt16(port);
 
             // Create the listening socket...
             m_mainSocket = new Socket(AddressFamily.InterNetwork,
@@ -286,6 +286,14 @@ public class SocketServer : Form
         catch (SocketException se)
         {
             MessageBox.Show(se.Message);
+        }
+        catch (FormatException fe)
+        {
+            MessageBox.Show(fe.Message);
+        }
+        catch (OverflowException oe)
+        {
+            MessageBox.Show(oe.Message);
         }
     }
 
@@ -373,32 +381,36 @@ public class SocketServer : Form
         {
             Socket workerSocket = m_mainSocket.EndAccept(asyn);
 
-            // Generate a unique playerID
-            int playerID = players.Count;
-            int[] random = SafeRandom();
-
-            // Add connected player to the players list
-            players.Add(new PlayerData(workerSocket, playerID, random[0], random[1]));
-            currentPlayers++;
-
-            if (currentPlayers.Equals(1))
+            // The players, the chaser and the clocks are kept on the window's thread.
+            this.Invoke(new MethodInvoker(delegate
             {
-                generateRandomChaser();
-            }
+                // Generate a unique playerID
+                int playerID = players.Count;
+                int[] random = SafeRandom();
 
-            // Send Connect Message to client
-            sendPM("chaser " + chaserPlayerID, playerID);
-            sendPM("joined " + playerID + " " + players[playerID].X + "," + players[playerID].Y, playerID);
+                // Add connected player to the players list
+                players.Add(new PlayerData(workerSocket, playerID, random[0], random[1]));
+                currentPlayers++;
 
-            // Send Connected Message to all clients
-            sendMessage("connected " + playerID + " " + players[playerID].X + "," + players[playerID].Y, playerID);
+                if (currentPlayers.Equals(1))
+                {
+                    generateRandomChaser();
+                }
 
-            string played = "Client playerID: " + playerID + " Connected";
+                // Send Connect Message to client
+                sendPM("chaser " + chaserPlayerID, playerID);
+                sendPM("joined " + playerID + " " + players[playerID].X + "," + players[playerID].Y, playerID);
 
-            AppendToRichEditControl(played);
-            UpdateClientListControl();
+                // Send Connected Message to all clients
+                sendMessage("connected " + playerID + " " + players[playerID].X + "," + players[playerID].Y, playerID);
 
-            WaitForData(workerSocket, playerID);
+                string played = "Client playerID: " + playerID + " Connected";
+
+                AppendToRichEditControl(played);
+                UpdateClientListControl();
+
+                WaitForData(workerSocket, playerID);
+            }));
 
             m_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
 
@@ -457,7 +469,7 @@ public class SocketServer : Form
             string data = new string(chars);
             string received = "From playerID: " + playerID + " - " + data;
 
-            AppendToRichEditControl(received + data);
+            AppendToRichEditControl(received);
 
             string[] messages = data.Split(';');
 
@@ -471,7 +483,7 @@ public class SocketServer : Form
                         messages[i] = messages[i].TrimStart();
                     }
 
-                    parseCommands(messages[i], playerID);
+                    this.Invoke(new Action<string, int>(this.parseCommands), messages[i], playerID);
                 }
             }
 
@@ -486,22 +498,26 @@ public class SocketServer : Form
         {
             if (se.ErrorCode == 10054) // Error code for Connection reset by peer
             {
-                string disconnected = "Client PlayerID: " + playerID + " Disconnected";
-
-                currentPlayers--;
-
-                sendDisconnectMessageToClients(playerID);
-                AppendToRichEditControl(disconnected);
-
-                players[playerID] = null;
-
-                if (chaserPlayerID.Equals(playerID))
+                this.Invoke(new MethodInvoker(delegate
                 {
-                    chaserPlayerID = -1;
-                    generateRandomChaser();
-                }
+                    string disconnected = "Client PlayerID: " + playerID + " Disconnected";
 
-                UpdateClientListControl();
+                    currentPlayers--;
+
+                    sendDisconnectMessageToClients(playerID);
+                    AppendToRichEditControl(disconnected);
+
+                    theSockId.currentSocket.Close();
+                    players[playerID] = null;
+
+                    if (chaserPlayerID.Equals(playerID))
+                    {
+                        chaserPlayerID = -1;
+                        generateRandomChaser();
+                    }
+
+                    UpdateClientListControl();
+                }));
             }
             else
             {
@@ -619,6 +635,12 @@ public class SocketServer : Form
         int currentChaserID = -1;
         int nextChaserPlayerID = -1;
 
+        // Two players that both run from the chaser touch: that is no tag.
+        if (chaserPlayerID != -1 && fromPlayerID != chaserPlayerID && toPlayerID != chaserPlayerID)
+        {
+            return;
+        }
+
         if (chaserPlayerID != -1)
         {
             if (fromPlayerID == chaserPlayerID)
@@ -694,10 +716,17 @@ public class SocketServer : Form
             sendMessage("roundended");
         }
 
-        generateRandomChaser();
+        if (nextChaserPlayerID != -1)
+        {
+            chaserPlayerID = nextChaserPlayerID;
+            sendMessage("chaser " + chaserPlayerID);
+        }
+        else
+        {
+            generateRandomChaser();
+        }
 
-        // A tag gets here on the socket's thread, which has no message loop to run a timer.
-        this.Invoke(new MethodInvoker(this.startRoundTimer));
+        startRoundTimer();
     }
 
     private void ResetPlayerPositions()
@@ -826,6 +855,13 @@ public class SocketServer : Form
 
         IPHostEntry iphostentry = Dns.GetHostEntry(strHostName);
 
+        foreach (IPAddress address in iphostentry.AddressList)
+        {
+            if (address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address))
+            {
+                return address.ToString();
+            }
+        }
         return iphostentry.AddressList[0].ToString();
     }
 
@@ -889,27 +925,27 @@ public class SocketServer : Form
 
     private void sendMessage(string msg)
     {
-        try
+        // Convert the reply to byte array
+        byte[] byData = System.Text.Encoding.ASCII.GetBytes(msg + ";");
+
+        for (int i = 0; i < players.Count; i++)
         {
-            // Convert the reply to byte array
-            byte[] byData = System.Text.Encoding.ASCII.GetBytes(msg + ";");
-
-            for (int i = 0; i < players.Count; i++)
+            if (players[i] != null)
             {
-                if (players[i] != null)
-                {
-                    Socket workerSocket = players[i].Socket;
+                Socket workerSocket = players[i].Socket;
 
-                    if (workerSocket.Connected)
+                if (workerSocket.Connected)
+                {
+                    try
                     {
                         workerSocket.Send(byData);
                     }
+                    catch (SocketException se)
+                    {
+                        MessageBox.Show(se.Message);
+                    }
                 }
             }
-        }
-        catch (SocketException se)
-        {
-            MessageBox.Show(se.Message);
         }
 
         AppendToRichEditControl(msg);
@@ -993,6 +1029,7 @@ public class SocketServer : Form
 
         while (!done)
         {
+            done = true;
             for (int i = 0; i < players.Count; i++)
             {
                 if (players[i] != null &&
@@ -1005,8 +1042,6 @@ public class SocketServer : Form
                     break;
                 }
             }
-
-            done = true;
         }
 
         positions[0] = x;
