@@ -90,10 +90,17 @@ namespace Tag.Tests
         public void StopListeningRefusesPlayersUntilStartListening()
         {
             SocketServer server = this.StartServer();
+            // The first player leaves, so the second chases when Stop Listening ends the game.
+            Player first = this.Join();
+            Player second = this.Join();
+            Assert.NotNull(first.Next("connected 1"));
+            first.Dispose();
+            Assert.NotNull(second.Next("chaser 1"));
             Click(server, "buttonStopListen");
+            Until(() => Rows(server).Length == 0, "an empty client list");
             Assert.Throws<SocketException>(() => new Player());
             Click(server, "buttonStartListen");
-            Assert.NotNull(this.Join().Next("joined"));
+            Assert.Equal("chaser 0", this.Join().Next("chaser"));
 
             Click(server, "buttonStopListen");
             Run(() => Field<TextBox>(server, "textBoxPort").Text = "");

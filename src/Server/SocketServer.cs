@@ -847,6 +847,7 @@ public class SocketServer : Form
         stopTimers();
 
         UpdateControls(false);
+        UpdateClientListControl();
     }
 
     private string GetIP()
@@ -896,6 +897,8 @@ public class SocketServer : Form
     private void RemoveConnections()
     {
         players.Clear();
+        currentPlayers = 0;
+        chaserPlayerID = -1;
     }
 
     private void UpdateClientList()
