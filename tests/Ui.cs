@@ -29,6 +29,8 @@ namespace Tag.Tests
 
         static Ui()
         {
+            // A control touched from a socket thread throws, so the test that reaches it fails.
+            Control.CheckForIllegalCrossThreadCalls = true;
             // Set through a local: the new thread may not touch this class before its initializer ends.
             Control control = null;
             ManualResetEvent ready = new ManualResetEvent(false);

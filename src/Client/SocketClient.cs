@@ -97,7 +97,7 @@ namespace Tag.Client
                 if (iRx == 0)
                 {
                     // De server heeft de verbinding gesloten
-                    DisconnectFromServer();
+                    gameField.BeginInvoke(new MethodInvoker(DisconnectFromServer));
                     return;
                 }
                 // One slot more than the bytes received. UTF-8 gives at most one char per byte, so
