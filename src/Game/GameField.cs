@@ -9,12 +9,12 @@ namespace Tag.Game
     // Spelveld
     public class GameField : Form
     {
+        private Main main;
         /// <summary>
         /// Signature of addPictureBox, so it can be posted through BeginInvoke with an argument
         /// array.
         /// </summary>
-        private Main main;
-        public delegate void MyDelegate(int pionNr, int x, int y, bool myPion);
+        public delegate void AddPictureBoxCallback(int pionNr, int x, int y, bool myPion);
         /// <summary>
         /// Kept in join order. A departed player's entry is set to null rather than removed, so
         /// MyPionNumber, an index into this list, keeps pointing at the own piece.
@@ -24,8 +24,7 @@ namespace Tag.Game
         private ParseGameData parseGameData;
         private Sound gameSound;
         /// <summary>
-        /// Marks MyPionNumber and MyPlayerID as not yet assigned until a joined message arrives;
-        /// the key handler tests for -1 directly.
+        /// Marks MyPionNumber and MyPlayerID as not yet assigned until a joined message arrives.
         /// </summary>
         private const int INVALID_VALUE = -1;
         private SocketClient socketClient;
@@ -102,7 +101,7 @@ namespace Tag.Game
             this.playArea.TabIndex = 0;
             this.playArea.Paint += new System.Windows.Forms.PaintEventHandler(this.playArea_Paint);
             this.playArea.MouseClick += new System.Windows.Forms.MouseEventHandler(this.PlayArea_MouseClick);
-            this.playArea.MouseHover += new System.EventHandler(this.PlayArea_MouseHower);
+            this.playArea.MouseHover += new System.EventHandler(this.PlayArea_MouseHover);
             this.playArea.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.PlayArea_PreviewKeyDownPlayArea);
             // 
             // connectToServer
@@ -271,7 +270,7 @@ namespace Tag.Game
         /// </summary>
         public void addPion(int pionNr, int x, int y, bool myPion = false)
         {
-            MyDelegate methodDelegate = new MyDelegate(this.addPictureBox);
+            AddPictureBoxCallback methodDelegate = new AddPictureBoxCallback(this.addPictureBox);
             object[] arguments = new object[] { pionNr, x, y, myPion };
             this.BeginInvoke(methodDelegate, arguments);
         }
@@ -422,9 +421,9 @@ namespace Tag.Game
                     break;
             case "matchended":
                     parseGameData.parseMatchendCommand(data);
-                    Int32 id = parseGameData.PlayerScore;
+                    Int32 score = parseGameData.PlayerScore;
                     // A score of Int32.MinValue stands for a match without a winner.
-                    if (id.Equals(Int32.MinValue))
+                    if (score.Equals(Int32.MinValue))
                     {
                         MessageBox.Show("No winner");
                     }
@@ -546,7 +545,7 @@ namespace Tag.Game
             playArea.Focus();
         }
 
-        private void PlayArea_MouseHower(object sender, EventArgs e)
+        private void PlayArea_MouseHover(object sender, EventArgs e)
         {
             playArea.Focus();
         }
@@ -568,7 +567,7 @@ namespace Tag.Game
 
             
 
-            if (MyPionNumber != -1 && MyPionNumber < this.Pions.Count && Pions[MyPionNumber] != null)
+            if (MyPionNumber != INVALID_VALUE && MyPionNumber < this.Pions.Count && Pions[MyPionNumber] != null)
             {
                 x = Pions[MyPionNumber].Location.X;
                 y = Pions[MyPionNumber].Location.Y;
@@ -601,7 +600,7 @@ namespace Tag.Game
                 y += moving;
             }
 
-            if (MyPionNumber != -1 && MyPionNumber < this.Pions.Count && Pions[MyPionNumber] != null)
+            if (MyPionNumber != INVALID_VALUE && MyPionNumber < this.Pions.Count && Pions[MyPionNumber] != null)
             {
                 Pions[MyPionNumber].Location = new System.Drawing.Point(x, y);
             }
