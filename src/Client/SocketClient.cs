@@ -105,7 +105,7 @@ namespace Tag.Client
                 char[] chars = new char[iRx + 1];
 
                 Decoder d = Encoding.UTF8.GetDecoder();
-                int charLen = d.GetChars(theSockId.dataBuffer, 0, iRx, chars, 0);
+                d.GetChars(theSockId.dataBuffer, 0, iRx, chars, 0);
                 String szData = new System.String(chars);
 
                 // Bijwerken data
@@ -192,9 +192,7 @@ namespace Tag.Client
             }
             catch (SocketException se)
             {
-                string str;
-                str = "\nConnection failed, is the server running?\n" + se.Message;
-                MessageBox.Show(str);
+                MessageBox.Show("\nConnection failed, is the server running?\n" + se.Message);
                 DisconnectFromServer();
             }
             catch (FormatException fe)
@@ -219,7 +217,7 @@ namespace Tag.Client
                     // Each message uses a new stream and writer. WriteLine adds a line break after
                     // the ';', so "coor 10,20" is sent as "coor 10,20;" followed by a newline.
                     NetworkStream networkStream = new NetworkStream(m_clientSocket);
-                    System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                    System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
                     // Stuurt het bericht afgesloten met ;
                     streamWriter.WriteLine(msg + ";");
                     streamWriter.Flush();
@@ -253,7 +251,6 @@ namespace Tag.Client
 
         private string GetIP()
         {
-            string strHostName = System.Net.Dns.GetHostName();
             return "127.0.0.1";
         }
     }

@@ -460,7 +460,6 @@ namespace Tag.Game
 
         private string GetIP()
         {
-            string strHostName = System.Net.Dns.GetHostName();
             return "127.0.0.1";
         }
 
