@@ -404,9 +404,9 @@ public class SocketServer : Form
                 // Send Connected Message to all clients
                 sendMessage("connected " + playerID + " " + players[playerID].X + "," + players[playerID].Y, playerID);
 
-                string played = "Client playerID: " + playerID + " Connected";
+                string connected = "Client playerID: " + playerID + " Connected";
 
-                AppendToRichEditControl(played);
+                AppendToRichEditControl(connected);
                 UpdateClientListControl();
 
                 WaitForData(workerSocket, playerID);
@@ -458,7 +458,7 @@ public class SocketServer : Form
             if (iRx == 0)
             {
                 // The player closed the connection: leave as on a reset.
-                throw new SocketException(10054);
+                throw new SocketException((int)SocketError.ConnectionReset);
             }
 
             char[] chars = new char[iRx + 1];
@@ -496,7 +496,7 @@ public class SocketServer : Form
         }
         catch (SocketException se)
         {
-            if (se.ErrorCode == 10054) // Error code for Connection reset by peer
+            if (se.SocketErrorCode == SocketError.ConnectionReset)
             {
                 this.Invoke(new MethodInvoker(delegate
                 {
@@ -610,7 +610,6 @@ public class SocketServer : Form
         // Get all player id's that aren't null
         int playerID = -1;
         List<int> playerIDs = new List<int>();
-        Random random = new Random();
 
         for (int i = 0; i < players.Count; i++)
         {
@@ -881,15 +880,11 @@ public class SocketServer : Form
             m_mainSocket.Close();
         }
 
-    Socket workerSocket = null;
-
     for (int i = 0; i < players.Count; i++)
     {
         if (players[i] != null)
         {
-           workerSocket = players[i].Socket;
-           workerSocket.Close();
-           workerSocket = null;
+           players[i].Socket.Close();
         }
     }
    }
@@ -911,8 +906,8 @@ public class SocketServer : Form
 
             if (players[i] != null)
             {
-                Socket socketID = players[i].Socket;
-                if (socketID.Connected)
+                Socket workerSocket = players[i].Socket;
+                if (workerSocket.Connected)
                 {
                     listBoxClientList.Items.Add(connected);
                 }
@@ -988,9 +983,7 @@ public class SocketServer : Form
             // Convert the reply to byte array
             byte[] byData = System.Text.Encoding.ASCII.GetBytes(msg + ";");
 
-            Socket workerSocket = null;
-
-            workerSocket = players[toPlayerID].Socket;
+            Socket workerSocket = players[toPlayerID].Socket;
 
             if (workerSocket.Connected)
             {
