@@ -57,7 +57,7 @@ namespace Tag
         }
 
         /// <summary>
-        /// Returns the first space-separated token, e.g. "coords 2 15,30" gives "coords". An empty
+        /// Returns the first space-separated token, e.g. "coor 2 15,30" gives "coor". An empty
         /// command gives "".
         /// </summary>
         public string parseCommand(string command) 
@@ -78,7 +78,7 @@ namespace Tag
         }
 
         /// <summary>
-        /// Expects "cmd id x,y", e.g. "coords 2 15,30" gives PlayerID 2, X 15, Y 30. A missing
+        /// Expects "cmd id x,y", e.g. "coor 2 15,30" gives PlayerID 2, X 15, Y 30. A missing
         /// token throws and is caught, which resets all values. A non-numeric token becomes 0
         /// without throwing.
         /// </summary>
